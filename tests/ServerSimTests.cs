@@ -50,7 +50,7 @@ namespace InterpolationTest.Tests
         public void HeldKeysSteerVelocityAndLatency()
         {
             ServerSim server = new ServerSim();
-            server.update(0.0);
+            server.update(0.0); // the first update installs the stand-in's message filter
 
             SendKey(WM_KEYDOWN, Keys.Up);
             SendKey(WM_KEYDOWN, Keys.Right);
