@@ -42,5 +42,21 @@ namespace InterpolationTest.Tests
             client.update(0.5);
             Assert.InRange(client.displayTime, client.targetTime + 0.01, 1.3 - 0.01);
         }
+
+        [Fact]
+        public void ExtrapolatingPastExptapoTimeRetargetsOnTheNextSnapshot()
+        {
+            ClientSim client = new ClientSim();
+            client.smoothTimerState = false;
+            client.addSnapshot(1.0, new Vector2D(0, 0), new Vector2D(0, 0));
+            client.update(0.05);
+            Assert.True(client.isExtrapolating);
+            System.Threading.Thread.Sleep(150);
+            client.update(0.0);
+
+            // display - snap time is -0.2 again, within reactDifference; only the 0.15 s of extrapolation retargets
+            client.addSnapshot(1.05, new Vector2D(0, 0), new Vector2D(0, 0));
+            Assert.Equal(0.85 + 0.04 - Settings.timeOffset, client.targetTime, 9);
+        }
     }
 }

@@ -89,7 +89,7 @@ namespace InterpolationTest
             System.Diagnostics.Debug.WriteLine("avrDifference: "       + avrDifference);
             System.Diagnostics.Debug.WriteLine("maxDifferenceCorrected: "       + maxDifferenceCorrected);
 
-            if (swex.Elapsed.Seconds >= Settings.exptapoTime || maxDifferenceCorrected > Settings.reactDifference)
+            if (swex.Elapsed.TotalSeconds >= Settings.exptapoTime || maxDifferenceCorrected > Settings.reactDifference)
             {
                 targetTime = (displayTime - avrDifference) - Settings.timeOffset;
                 System.Diagnostics.Debug.WriteLine("setTargetTime: SET");
@@ -138,7 +138,7 @@ namespace InterpolationTest
             if (ss == -1)
             {
                 isExtrapolating = true;
-                swex.Reset();
+                swex.Start();
 
                 if (snapshots.Count > 0)
                 {
@@ -151,7 +151,7 @@ namespace InterpolationTest
             else
             {
                 isExtrapolating = false;
-                swex.Restart();
+                swex.Reset();
                 
                 Snapshot snap1 = snapshots[ss];
                 Snapshot snap2 = snapshots[ss + 1];
