@@ -89,7 +89,7 @@ namespace InterpolationTest
             System.Diagnostics.Debug.WriteLine("avrDifference: "       + avrDifference);
             System.Diagnostics.Debug.WriteLine("maxDifferenceCorrected: "       + maxDifferenceCorrected);
 
-            if (swex.Elapsed.TotalSeconds >= Settings.exptapoTime || maxDifferenceCorrected > Settings.reactDifference)
+            if (swex.Elapsed.TotalSeconds >= Settings.extrapolationTime || maxDifferenceCorrected > Settings.reactDifference)
             {
                 targetTime = (displayTime - avrDifference) - Settings.timeOffset;
                 System.Diagnostics.Debug.WriteLine("setTargetTime: SET");

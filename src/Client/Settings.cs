@@ -6,7 +6,7 @@ namespace InterpolationTest
         public static double timeOffset = snapRate * 2.0;
         public static int    sampleAmmount = 10;
 
-        public static double exptapoTime     = 0.1;
+        public static double extrapolationTime = 0.1;
         public static double reactDifference = 0.02;
 
         public static double lag = 0.1;
