@@ -17,7 +17,7 @@ namespace InterpolationTest
 
         public List<Snapshot> snapshots = new List<Snapshot>();
 
-        public double[] differenceTime = new double[Settings.sampleAmmount];
+        public double[] differenceTime = new double[Settings.sampleAmount];
         public int      differenceIndex;
 
         public double   targetTime;
@@ -66,7 +66,7 @@ namespace InterpolationTest
         public void setTargetTime(double snapTime)
         {
             differenceTime[differenceIndex] = displayTime - snapTime;
-            if (differenceIndex == Settings.sampleAmmount - 1)
+            if (differenceIndex == Settings.sampleAmount - 1)
             {
                 differenceIndex = 0;
             }
@@ -77,13 +77,13 @@ namespace InterpolationTest
 
             double maxDifference = 0.0;
             double sumDifference = 0.0;
-            for (int i = 0; i < Settings.sampleAmmount; i++)
+            for (int i = 0; i < Settings.sampleAmount; i++)
             {
                 maxDifference = Math.Max(maxDifference, Math.Abs(differenceTime[i]));
                 sumDifference += differenceTime[i];
             }
 
-            double avrDifference        = sumDifference / Settings.sampleAmmount;
+            double avrDifference        = sumDifference / Settings.sampleAmount;
             double maxDifferenceCorrected = Math.Abs(maxDifference - Settings.timeOffset);
 
             System.Diagnostics.Debug.WriteLine("avrDifference: "       + avrDifference);

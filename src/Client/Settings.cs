@@ -4,7 +4,7 @@ namespace InterpolationTest
     {
         public static double snapRate = 0.1;
         public static double timeOffset = snapRate * 2.0;
-        public static int    sampleAmmount = 10;
+        public static int    sampleAmount = 10;
 
         public static double extrapolationTime = 0.1;
         public static double reactDifference = 0.02;
