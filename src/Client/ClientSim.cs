@@ -23,7 +23,7 @@ namespace InterpolationTest
         public double   targetTime;
         public DateTime targetSetTime;
 
-        Stopwatch swex = new Stopwatch();
+        Stopwatch extrapolationStopwatch = new Stopwatch();
 
         private int findSnapshot(double t)
         {
@@ -89,7 +89,7 @@ namespace InterpolationTest
             System.Diagnostics.Debug.WriteLine("avrDifference: "       + avrDifference);
             System.Diagnostics.Debug.WriteLine("maxDifferenceCorrected: "       + maxDifferenceCorrected);
 
-            if (swex.Elapsed.TotalSeconds >= Settings.extrapolationTime || maxDifferenceCorrected > Settings.reactDifference)
+            if (extrapolationStopwatch.Elapsed.TotalSeconds >= Settings.extrapolationTime || maxDifferenceCorrected > Settings.reactDifference)
             {
                 targetTime = (displayTime - avrDifference) - Settings.timeOffset;
                 System.Diagnostics.Debug.WriteLine("setTargetTime: SET");
@@ -138,7 +138,7 @@ namespace InterpolationTest
             if (ss == -1)
             {
                 isExtrapolating = true;
-                swex.Start();
+                extrapolationStopwatch.Start();
 
                 if (snapshots.Count > 0)
                 {
@@ -151,7 +151,7 @@ namespace InterpolationTest
             else
             {
                 isExtrapolating = false;
-                swex.Reset();
+                extrapolationStopwatch.Reset();
                 
                 Snapshot snap1 = snapshots[ss];
                 Snapshot snap2 = snapshots[ss + 1];
