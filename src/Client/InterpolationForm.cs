@@ -48,7 +48,7 @@ namespace InterpolationTest
         {
             Refresh();
 
-            double elapsed = (double)sw.Elapsed.TotalMilliseconds / 1000;
+            double elapsed = sw.Elapsed.TotalMilliseconds / 1000;
             sw.Restart();
 
             serverSim.update(elapsed);
@@ -75,8 +75,8 @@ namespace InterpolationTest
 
         private Vector2D worldToScreen(Vector2D pos)
         {
-            double sw = (double)(this.Width  - 16);
-            double sh = (double)(this.Height  - 16);
+            double sw = this.Width  - 16;
+            double sh = this.Height  - 16;
             
             double hsw = sw * 0.5;
             double hsh = sh * 0.5;
