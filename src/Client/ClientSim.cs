@@ -112,11 +112,6 @@ namespace InterpolationTest
 
             if (smoothTimerState)
             {
-                double speed = Math.Abs(displayTime - targetTime) * 3.0;
-
-                speed = Math.Max(speed, 0.000000001);
-                speed = Math.Min(speed, 0.999999999);
-
                 displayTime = lerpDT(displayTime, targetTime, 0.1, elapsed);
             }
 
