@@ -44,7 +44,7 @@ namespace InterpolationTest.Tests
         }
 
         [Fact]
-        public void ExtrapolatingPastExptapoTimeRetargetsOnTheNextSnapshot()
+        public void ExtrapolatingPastExtrapolationTimeRetargetsOnTheNextSnapshot()
         {
             ClientSim client = new ClientSim();
             client.smoothTimerState = false;
